@@ -40,19 +40,19 @@ using System.Collections.Generic;
 		
 		}
 		
-		public void Blink(Color color, int times, Boo.Lang.ICallable func)
+		public void Blink(Color color, int times, System.Action func)
 		{
 			StartCoroutine(BlinkCoro(color, times, func));
 		}
  
-		public IEnumerator BlinkCoro(Color color, int times, Boo.Lang.ICallable func){
+		public IEnumerator BlinkCoro(Color color, int times, System.Action func){
 			float duration = 0.025f;
 			StartCoroutine(Fade(0, duration));
 			yield return new WaitForSeconds(duration);
 			sprite.color = new Color(color.r, color.g, color.b, 0);
  
 			for(int i = 0; i < times; ++i){
-				func.Call(new object[0]);
+				func();
 				StartCoroutine(Fade(1, duration));
 				yield return new WaitForSeconds(duration);
 				StartCoroutine(Fade(0, duration));

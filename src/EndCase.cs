@@ -1,0 +1,6 @@
+public enum EndCase
+{
+    SCORE,
+    CYCLE,
+    IMPASSE
+}

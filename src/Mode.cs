@@ -1,0 +1,6 @@
+public enum Mode
+{
+    ZEROPLAYER,
+    ONEPLAYER,
+    TWOPLAYER
+}
