@@ -95,7 +95,7 @@ public static class Scene
     public static void Click(string target)
     {
         var house = Houses().FirstOrDefault(h => h.id < 12 && h.id.ToString() == target);
-        var obj = house ? house.gameObject : GameObject.Find(target);
+        var obj = (house ? house.gameObject : GameObject.Find(target)) ?? throw new ArgumentException("no house or button " + target);
         Click(camera.WorldToScreenPoint(obj.collider.bounds.center));
     }
 
