@@ -396,9 +396,12 @@ public class Game : MonoBehaviour
         {
             StartCoroutine(HandleTouch());
         }
-        else if (Input.GetKeyUp(KeyCode.Escape) || Input.GetKeyUp(KeyCode.F11))
+        else if (Input.GetKeyUp(KeyCode.Escape))
         {
             Application.Quit();
+        }
+        else if (Input.GetKeyUp(KeyCode.F11))
+        {
             ToggleFullScreen();
         }
     }

@@ -128,14 +128,16 @@ public class GameTests : IDisposable
     }
 
     [Fact]
-    public void EscapeQuitsAndTogglesFullScreen()
+    public void EscapeQuitsAndF11TogglesFullScreen()
     {
         Start(Mode.TWOPLAYER);
+        Scene.Command("key F11");
+        Assert.False(Engine.quit);
+        Assert.True(Screen.fullScreen);
+        Assert.Equal(2880, Screen.width);
         Scene.Command("key Escape");
         Assert.True(Engine.quit);
         Assert.Contains("quit", output.ToString());
-        Assert.True(Screen.fullScreen);
-        Assert.Equal(2880, Screen.width);
     }
 
     [Fact]
