@@ -1,10 +1,6 @@
 using System;
 using System.Collections;
-using Boo;
 using UnityEngine;
-using Boo.Lang;
-using Boo.Lang.Runtime;
-using RuntimeServices = Boo.Lang.Runtime.RuntimeServices;
 
 [Serializable]
 public class Counter : MonoBehaviour {
@@ -46,24 +42,23 @@ public class Counter : MonoBehaviour {
 
 	public void Update()
 	{
-		float num;
 		if (!fading)
 		{
 			Color color = sprite.color;
 			color.a = ALPHA;
 			sprite.color = color;
 		}
-		num = Easing.EaseInQuad(0, 1, rigidbody.velocity.magnitude * 0.02f);
+		float trailStrength = Easing.EaseInQuad(0, 1, rigidbody.velocity.magnitude * 0.02f);
 		Color tint = sprite.color;
 		tint.a *= sprite.renderer.sharedMaterial.GetFloat("_Alpha");
-		tint.a *= num;
+		tint.a *= trailStrength;
 		trailMaterial.SetColor("_TintColor", tint);
-		trail.time = num * 0.5f;
+		trail.time = trailStrength * 0.5f;
 	}
 
 	public void OnCollisionEnter(Collision col)
 	{
-		if (!(col.relativeVelocity.magnitude <= 0.1f))
+		if (col.relativeVelocity.magnitude > 0.1f)
 		{
 			StartCoroutine(Blink());
 			float volume = Mathf.Clamp(col.relativeVelocity.magnitude * 0.1f, 0, Counter.volume);
@@ -141,10 +136,10 @@ public class Counter : MonoBehaviour {
 		while (true)
 		{
 			yield return fixedUpdate;
-			if (!RuntimeServices.op_NotMember(house.id, new int[2] { 12, 13 }))
+			if (house.id == 12 || house.id == 13)
 			{
-				Vector3 point = new Vector3(transform.position.x, transform.position.y, ((Component)house).renderer.bounds.center.z);
-				if (((Component)house).renderer.bounds.Contains(point))
+				Vector3 point = new Vector3(transform.position.x, transform.position.y, house.renderer.bounds.center.z);
+				if (house.renderer.bounds.Contains(point))
 				{
 					yield return new WaitForSeconds(0.25f);
 					break;
