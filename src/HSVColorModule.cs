@@ -9,13 +9,13 @@ public sealed class HSVColorModule
 
 	public static Color HSV2RGB(float h, float s, float v, float a)
 	{
-		Color color = new Color();
+		Color color;
 
 		if (s == 0)
 			return new Color(v, v, v, a);
 
 		float c = h / 60;
-		int i = checked((int)Mathf.Floor(c));
+		int i = (int)Mathf.Floor(c);
 		float f = c - i;
 		float p = v * (1 - s);
 		float q = v * (1 - s * f);
