@@ -372,8 +372,8 @@ public class Game : MonoBehaviour
 
     public void Layout()
     {
-        float width = (float)Screen.width;
-        float height = (float)Screen.height;
+        float width = Screen.width;
+        float height = Screen.height;
         float aspect = width / height;
         float targetSize = Mathf.Max(boardHeight, boardWidth / aspect) * 0.5f;
 
@@ -918,11 +918,11 @@ public class Game : MonoBehaviour
     public void FocusInstant(int h)
     {
         House house = houses[h];
-        float width = house.renderer.bounds.center.x;
-        float height = house.renderer.bounds.center.y;
+        float x = house.renderer.bounds.center.x;
+        float y = house.renderer.bounds.center.y;
         Vector3 cameraPos = camera.transform.position;
-        cameraPos.x = width;
-        cameraPos.y = height;
+        cameraPos.x = x;
+        cameraPos.y = y;
         camera.transform.position = cameraPos;
         camera.orthographicSize = house.renderer.bounds.size.x * 0.5f;
 
@@ -941,13 +941,13 @@ public class Game : MonoBehaviour
         while (t < duration) 
         {
             t += Time.deltaTime;
-            float width = Easing.EaseInOutSine(start.x, target.x, (float)(t / duration));
+            float x = Easing.EaseInOutSine(start.x, target.x, (float)(t / duration));
             Vector3 cameraPos = camera.transform.position;
-            cameraPos.x = width;
+            cameraPos.x = x;
             camera.transform.position = cameraPos;
-            float height = Easing.EaseInOutSine(start.y, target.y, (float)(t / duration));
+            float y = Easing.EaseInOutSine(start.y, target.y, (float)(t / duration));
             cameraPos = camera.transform.position;
-            cameraPos.y = height;
+            cameraPos.y = y;
             camera.transform.position = cameraPos;
             yield return null;
         }
@@ -971,13 +971,13 @@ public class Game : MonoBehaviour
         {
             t += Time.deltaTime;
             camera.orthographicSize = Easing.EaseInOutSine(startSize, targetSize, (float)(t / duration));
-            float cameraWidth = Easing.EaseInOutSine(startPos.x, targetPos.x, (float)(t / duration));
+            float cameraX = Easing.EaseInOutSine(startPos.x, targetPos.x, (float)(t / duration));
             Vector3 cameraPos = camera.transform.position;
-            cameraPos.x = cameraWidth;
+            cameraPos.x = cameraX;
             camera.transform.position = cameraPos;
-            float cameraHeight = Easing.EaseInOutSine(startPos.y, targetPos.y, (float)(t / duration));
+            float cameraY = Easing.EaseInOutSine(startPos.y, targetPos.y, (float)(t / duration));
             cameraPos = camera.transform.position;
-            cameraPos.y = cameraHeight;
+            cameraPos.y = cameraY;
             camera.transform.position = cameraPos;
             yield return null;
         }
